@@ -1,0 +1,9 @@
+namespace EvdeVik
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class GenericAPI
+    {
+    }
+}
