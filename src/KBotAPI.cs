@@ -13,8 +13,8 @@ namespace EvdeVik
     /// </summary>
     public static class KBotAPI
     {
-        private static string BaseURL = "https://kbot-tenant.example";        
-        private static string APIKEY = "YOUR_KBOT_SECURITY_TOKEN";
+        private static string BaseURL = Environment.GetEnvironmentVariable("KBOT_URL") ?? "https://kbot-tenant.example";
+        private static string APIKEY = Environment.GetEnvironmentVariable("KBOT_TOKEN") ?? "YOUR_KBOT_SECURITY_TOKEN";
 
         private static HttpClient client = new HttpClient();
         /// <summary>

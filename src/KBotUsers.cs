@@ -79,6 +79,10 @@ namespace EvdeVik
         {
             return getNameMatchingUsers(apt.firstName,apt.lastName);
         }
+        public void readUsersFile(string FileName)
+        {
+            Users = readUsersFile<KbotUser>(FileName, setUserField);
+        }
         public void saveUsersData(string path)
         {
             var serialized = JsonSerializer.Serialize(Users);
@@ -185,4 +189,12 @@ namespace EvdeVik
             }
         }
     }    
+    /// <summary>
+    /// Column numbers of the chatbot service's user spreadsheet, counted from 1.
+    /// </summary>
+    public enum UsersHeaders
+    {
+        SDFUserId = 1, StreetName, HouseAptNumber, AptUnitNumber, DeliveryInstructions, refrigerator, city, state, zip,
+        email, fname, lname, phone, deliverytime, box, streetaddress, unittype, unitno, address
+    }
 }

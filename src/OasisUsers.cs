@@ -61,6 +61,10 @@ namespace EvdeVik
         {
             readUsersFile(FileName);
         }
+        public void readUsersFile(string FileName)
+        {
+            Users = readUsersFile<OasisUser>(FileName, setUserField);
+        }
         public void saveUsersData(string path)
         {
             var serialized = JsonSerializer.Serialize(Users);
@@ -162,5 +166,13 @@ namespace EvdeVik
                     break;
             }
         }
+    }
+    /// <summary>
+    /// Column numbers of the case system's client spreadsheet, counted from 1.
+    /// </summary>
+    public enum OasisHeaders
+    {
+        Case = 1, EntryAgent, EntryAgency, EntryDate, FirstName, MiddleName, LastName, Suffix, DateOfBirth, Age,
+        StreetAddress, ApartmentNumber, City, State, Zip, County, PhoneDesc, PhoneNumbers, Email
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text.Json;
 using System.Web;
 using System.Net.Http;
@@ -11,6 +12,28 @@ namespace EvdeVik
 {
     public class UsersGeneric
     {
+        /// <summary>
+        /// Reads the first sheet of a spreadsheet: row 1 holds the headers and each later row is one
+        /// user, every column's text ("" when empty) going to setUserField with its column number.
+        /// </summary>
+        protected static List<T> readUsersFile<T>(string FileName, Action<T, int, string> setUserField) where T : new()
+        {
+            List<T> users = new List<T>();
+            Application excel = new Application();
+            Workbook book = excel.Workbooks.Open(System.IO.Path.GetFullPath(FileName));
+            var used = ((Worksheet)book.Worksheets[1]).UsedRange;
+            for (int row = 2; row <= used.Rows.Count; row++)
+            {
+                T user = new T();
+                for (int column = 1; column <= used.Columns.Count; column++)
+                {
+                    setUserField(user, column, Convert.ToString(used.Cells[row, column].Text));
+                }
+                users.Add(user);
+            }
+            book.Close(false);
+            return users;
+        }
         /// <summary>
         /// Case-insensitive match where either value contains the other, so "Smith" matches
         /// "smithson". Null input throws.
