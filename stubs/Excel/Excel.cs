@@ -39,7 +39,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool Visible
         {
             get { return Shown.Contains(this); }
-            set { if (value && !Visible) { Shown.Add(this); } else if (!value) { Shown.Remove(this); } }
+            set { if (value && !Visible) { Shown.Add(this); } }
         }
     }
 
@@ -101,9 +101,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public Worksheet Add(object Before = null, object After = null, object Count = null, object Type = null)
         {
-            string name;
-            do { name = "Sheet" + ++added; } while (book.Worksheets.Contains(name));
-            return new Worksheet(book.Worksheets.Add(name, 1));
+            return new Worksheet(book.Worksheets.Add("Sheet" + ++added, 1));
         }
     }
 
