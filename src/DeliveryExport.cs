@@ -273,10 +273,10 @@ public partial class DeliveryExport
     void writeAmazonFlexUser(DeliveryUser du) {
         var rows = DeliveryExportFields.AmazonFlexUserLetters;
         var vals = new string[]{"", "", "", "", "", "", "", "", "", "", ""};
-        // Only the text before the first "-" is parsed, e.g. "6/14/2024 9:00am - 11:00am" gives
-        // "6/14/2024 9:00am ". DateTime.Parse throws if the time is empty or unparseable, and the
+        // Only the text before the first " - " is parsed, e.g. "6/14/2024 9:00am - 11:00am" gives
+        // "6/14/2024 9:00am". DateTime.Parse throws if the time is empty or unparseable, and the
         // exception reaches the catch in MakeDeliveryExport, so no further users are written.
-        string startTime = du.deliverytime.Split("-")[0];
+        string startTime = du.deliverytime.Split(" - ")[0];
         DateTime sd = DateTime.Parse(startTime);
         // Slots 0, 1 and 10 are filled below, so the loop covers only 2 to 9. It indexes
         // UserSheetAmazonFlexDataLetters by i, so that array needs at least 10 entries.

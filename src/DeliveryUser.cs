@@ -72,9 +72,7 @@ namespace EvdeVik
                 else { box = "None Found"; }
             }
             else { box = ""; }
-            // The count returned here is discarded, so NumberOfAppointments stays 0 for this
-            // constructor.
-            getExistingAppointments();
+            NumberOfAppointments = getExistingAppointments();
         }
         public DeliveryUser(Appointment apt, KbotUser user, string color = "") 
         {
@@ -90,9 +88,9 @@ namespace EvdeVik
             // Address precedence is address, then streetaddress, then house number plus street
             // name; the last may yield a lone space when both parts are empty.
             if (user.address.Trim().Length > 0) { streetaddress = user.address; }
-            else if (user.streetaddress.Trim().Length > 0) { streetaddress = user.streetaddress; }            
+            else if (user.streetaddress?.Trim().Length > 0) { streetaddress = user.streetaddress; }            
             else { streetaddress = user.HouseAptNumber+" "+user.StreetName; }
-            if(user.unitno.Trim().Length > 0) {AptUnitNumber = user.unittype +" "+user.unitno; }
+            if(user.unitno?.Trim().Length > 0) {AptUnitNumber = user.unittype +" "+user.unitno; }
             else { AptUnitNumber = user.AptUnitNumber; }
             city = user.city;
             state = user.state;
@@ -110,9 +108,9 @@ namespace EvdeVik
                 else if (notesFinder.Contains("freezer")) { box = "Refrigerator/Freezer Box"; }
                 else { box = "Both Boxes"; }
                 //Skip the ifs here and remove the stuff we know is unnecessary
-                notesFinder = notesFinder.Replace("manual / both boxes", "").Trim();
-                notesFinder = notesFinder.Replace("manual/ both boxes", "").Trim();
-                notesFinder = notesFinder.Replace("manual / both", "").Trim();
+                notesFinder = apt.notes.Replace("manual / both boxes", "", System.StringComparison.OrdinalIgnoreCase).Trim();
+                notesFinder = notesFinder.Replace("manual/ both boxes", "", System.StringComparison.OrdinalIgnoreCase).Trim();
+                notesFinder = notesFinder.Replace("manual / both", "", System.StringComparison.OrdinalIgnoreCase).Trim();
                 // Chatbot instructions come first and the cleaned note is joined with " | " only
                 // when something is left after stripping.
                 if (user.DeliveryInstructions.Trim().Length > 0)
@@ -132,8 +130,7 @@ namespace EvdeVik
                 if(user.box.Length > 0) { box = user.box; }
                 else { box = "Both Boxes"; } 
             }
-            // As above, the appointment count is not stored for this constructor.
-            getExistingAppointments();
+            NumberOfAppointments = getExistingAppointments();
         }
         /// <summary>
         /// Row for a chatbot client with no appointment; aptTime is used as-is for deliverytime and
@@ -146,7 +143,7 @@ namespace EvdeVik
             Source = "KBOT";            
             fname = user.fname;
             lname = user.lname;
-            if (user.streetaddress.Trim().Length > 0) { streetaddress = user.streetaddress; }
+            if (user.streetaddress?.Trim().Length > 0) { streetaddress = user.streetaddress; }
             else { streetaddress = user.HouseAptNumber+" "+user.StreetName; }
             AptUnitNumber = user.AptUnitNumber;
             city = user.city;
@@ -226,9 +223,9 @@ namespace EvdeVik
             if(!appointment.firstName.Equals(user.fname) || !appointment.lastName.Equals(user.lname)) { Message = $"Appointment Name: {appointment.firstName} {appointment.lastName}"; }
             
             if (user.address.Trim().Length > 0) { streetaddress = user.address; }
-            else if(user.streetaddress.Trim().Length > 0) { streetaddress = user.streetaddress;}            
+            else if(user.streetaddress?.Trim().Length > 0) { streetaddress = user.streetaddress;}            
             else { streetaddress = user.HouseAptNumber + " " + user.StreetName; }
-            if(user.unitno.Trim().Length > 0)  { AptUnitNumber = user.unittype+" "+user.unitno; }            
+            if(user.unitno?.Trim().Length > 0)  { AptUnitNumber = user.unittype+" "+user.unitno; }            
             else { AptUnitNumber = user.AptUnitNumber; }
             city = user.city;
             state = user.state;
@@ -252,7 +249,7 @@ namespace EvdeVik
         }
         /// <summary>
         /// Counts bookings for this phone in the month of the delivery date; text before the first
-        /// "-" of deliverytime is the date and start time, e.g. "2024-05-03 10:00 " from
+        /// " - " of deliverytime is the date and start time, e.g. "2024-05-03 10:00" from
         /// "2024-05-03 10:00 - 10:30".
         /// </summary>
         public int getExistingAppointments()
@@ -261,7 +258,7 @@ namespace EvdeVik
             {
                 // Blocks on the async call; a phone made only of spaces skips the lookup and
                 // returns 0.
-                return AcuityAPI.GetAcuityAppointmentsForMonthByPhone(deliverytime.Split("-", System.StringSplitOptions.None)[0], phone).Result.Count;
+                return AcuityAPI.GetAcuityAppointmentsForMonthByPhone(deliverytime.Split(" - ", System.StringSplitOptions.None)[0], phone).Result.Count;
             }
             return 0;
         }

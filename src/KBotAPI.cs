@@ -96,12 +96,12 @@ namespace EvdeVik
         /// </summary>
         public string getStreetAddress()
         {
-            if (streetaddress.Trim().Length > 0) { return streetaddress; }
+            if (streetaddress?.Trim().Length > 0) { return streetaddress; }
             return HouseAptNumber + " " + StreetName;
         }
         public string getAptUnitNumber()
         {
-            if (unitno.Trim().Length > 0) { return unittype + " " + unitno; }
+            if (unitno?.Trim().Length > 0) { return unittype + " " + unitno; }
             else { return AptUnitNumber; }
         }
 

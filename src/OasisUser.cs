@@ -33,7 +33,7 @@ namespace EvdeVik
         public string County { get; set; }
         public List<string> PhoneDesc { get; set; }
         public List<string> PhoneNumbers { get; set; }
-        public string Phone { get; set; }
+        public string Phone { get; set; } = "";
         public bool ValidPhoneFound { get; set; }
         public string Email { get; set; }
         public string LastAppointment { get; set; }
@@ -41,18 +41,18 @@ namespace EvdeVik
 
         public override String ToString()
         {
-            return String.Format("OASIS:{0} {1}, ({2},{3})", FirstName, LastName, PhoneNumbers.ToString(), Email);
+            return String.Format("OASIS:{0} {1}, ({2},{3})", FirstName, LastName, string.Join(";", PhoneNumbers), Email);
         }
-        public string AddressString() { return String.Format("({0} {1} || {2} {3}) && {4}, {5}, {6}", StreetAddress, ApartmentNumber, City, State, Zip); }
+        public string AddressString() { return String.Format("({0} {1}) && {2}, {3}, {4}", StreetAddress, ApartmentNumber, City, State, Zip); }
         /// <summary>
         /// Expects a lowercase description. It matches in either direction, so "mobile phone"
-        /// matches "mobile".
+        /// matches "mobile"; an empty description matches nothing.
         /// </summary>
         public bool PhoneDescriptionContainsValidCellName(string Phonedesc)
         {
             foreach (var desc in ValidMobilePhoneDescriptions)
             {
-                if (desc.Contains(Phonedesc) || Phonedesc.Contains(desc))
+                if (UsersGeneric.fieldsContain(desc, Phonedesc))
                 {
                     return true;
                 }
@@ -83,7 +83,7 @@ namespace EvdeVik
                     string lowerdesc = PhoneDesc[i].ToLower();
                     if (PhoneDescriptionContainsValidCellName(lowerdesc))
                     {
-                        Phone = PhoneNumbers[i];
+                        Phone = PhoneNumbers[i].Replace("-", "");
                         return;
                     }
                 }
@@ -91,7 +91,7 @@ namespace EvdeVik
                 {
                     if (PhoneDesc[i].ToLower().Contains("main"))
                     {
-                        Phone = PhoneNumbers[i];
+                        Phone = PhoneNumbers[i].Replace("-", "");
                         return;
                     }
                 }

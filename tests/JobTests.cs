@@ -27,6 +27,8 @@ public class JobTests
         Assert.Equal(Color.Green.ToArgb(), FontColor(users, "C3"));
         Assert.Equal(new[] { "SDF-2", "SDF-3" }, new[] { "A4", "A5" }.Select(c => users.Cell(c).GetString()));
         Assert.Equal(new[] { "#", "#" }, new[] { "O4", "O5" }.Select(c => users.Cell(c).GetString()));
+        // SDF-3 has no streetaddress or unitno at all: house number and street, then AptUnitNumber.
+        Assert.Equal(new[] { "7 Pine Rd", "Unit 2" }, new[] { "E5", "F5" }.Select(c => users.Cell(c).GetString()));
         Assert.Equal(Color.Orange.ToArgb(), FontColor(users, "C5"));
         // No match.
         Assert.Equal("Aisha", users.Cell("C6").GetString());
@@ -74,7 +76,8 @@ public class JobTests
     [Fact]
     public void LeadReportLooksEachClientUpAndFlagsIt()
     {
-        string file = StandIns.Spreadsheet(new[] { "C-100", "", "", "", "Maria", "", "Lopez", "", "", "", "12 Oak St", "", "", "", "", "", "Main;Cell", "555-000-0000;5551230001", "" });
+        string file = StandIns.Spreadsheet(new[] { "C-100", "", "", "", "Maria", "", "Lopez", "", "", "", "12 Oak St", "", "", "", "", "", "Main;Cell", "555-000-0000;5551230001", "" },
+            new[] { "C-102", "", "", "", "Aisha", "", "Khan", "", "", "", "", "", "", "", "", "", "Home;Work", "555-000-0002;555-000-0003", "" });
 
         Assert.Equal(0, Program.Main(new[] { "oasis", file }));
 
@@ -82,7 +85,9 @@ public class JobTests
         string days = (DateTime.Now.Date - new DateTime(2024, 6, 14)).TotalDays.ToString();
         Assert.Equal(new[] { "Maria", "Lopez", "5551230001", "12 Oak St", "StaleLead", "June 14, 2024", days },
             new[] { "A2", "B2", "D2", "F2", "N2", "O2", "P2" }.Select(c => sheet.Cell(c).GetString()));
-        Assert.Equal("June 14, 2024", OasisUsers.openUsersData("OasisUsers.json").Users.Single().LastAppointment);
+        // Neither number is mobile or main: the phone comes from the booking found by name.
+        Assert.Equal(new[] { "Aisha", "5551230003", "StaleLead" }, new[] { "A3", "D3", "N3" }.Select(c => sheet.Cell(c).GetString()));
+        Assert.Equal(new[] { "June 14, 2024", "June 14, 2024" }, OasisUsers.openUsersData("OasisUsers.json").Users.Select(u => u.LastAppointment));
     }
 
     [Fact]

@@ -62,6 +62,11 @@ public class RuleTests
         var candidate = new DeliveryUser(Booking("Maria", "Lopez", "", "Freezer box only"));
         candidate.AddUser(Client("Maria", "Lopez", "5551230001"));
         Assert.Equal(("ACUITY", false, 1), (candidate.Source, candidate.SingleUserPhoneMatch, candidate.Users.Count));
+
+        // A date written with dashes still counts the month's bookings.
+        var dashed = Booking("Maria", "Lopez", "5551230001", "");
+        dashed.date = "2024-06-14";
+        Assert.Equal(3, new DeliveryUser(dashed).NumberOfAppointments);
     }
 
     [Fact]
