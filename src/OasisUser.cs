@@ -138,7 +138,7 @@ namespace EvdeVik
                 {
                     Phone = apts[0].phone;
                 }
-                LastAppointment = findNearsestAppointment(apts).date;
+                LastAppointment = findNearestAppointment(apts).date;
             }
             Thread.Sleep(50);
         }
@@ -147,7 +147,7 @@ namespace EvdeVik
         /// the list must not be empty. For example, 5 days ago and 3 days ahead give deltas of 5
         /// and 3, so the one ahead wins.
         /// </summary>
-        public Appointment findNearsestAppointment(List<Appointment> apts)
+        public Appointment findNearestAppointment(List<Appointment> apts)
         {
             DateTime now = DateTime.Now;
             int ind = 0;

@@ -104,7 +104,7 @@ public class RuleTests
     {
         var dates = new[] { Day(-5), Day(-10), Day(3), Day(8) }.Select(d => new Appointment { date = d }).ToList();
 
-        Assert.Equal(Day(3), new OasisUser().findNearsestAppointment(dates).date);
+        Assert.Equal(Day(3), new OasisUser().findNearestAppointment(dates).date);
     }
 
     [Fact]
