@@ -248,7 +248,7 @@ public partial class DeliveryExport
         writeExcelRow(UserSheet, UsersCurrentRow, rangeValues, DeliveryExportFields.UsersSheetLetters, color);
     }
     void writeDoorDashUser(DeliveryUser du) {
-        var rows = DeliveryExportFields.DoorDashUserLetters;
+        var letters = DeliveryExportFields.DoorDashUserLetters;
         var vals = new string[]{"", "", "", "", "", "", "", "", "", "", ""};
         // Each courier cell is a formula into the Users sheet, so edits there carry through. vals
         // has 11 slots, so DoorDashUserLetters and UserSheetDoorDashDataLetters each need at least
@@ -257,21 +257,21 @@ public partial class DeliveryExport
         // Column 1 is replaced by the box formula, which is filled with the same letter and row as
         // a plain reference would be.
         vals[1] = String.Format(DeliveryExportFields.DoorDashBoxFormula, DeliveryExportFields.UserSheetDoorDashDataLetters[1], UsersCurrentRow);
-        writeExcelRow(DoorDashSheet, DoorDashCurrentRow++, vals, rows);
+        writeExcelRow(DoorDashSheet, DoorDashCurrentRow++, vals, letters);
     }
     void writeDoorDashUserV1(DeliveryUser du) {
-        var rows = DeliveryExportFields.DoorDashUserLettersV1;
+        var letters = DeliveryExportFields.DoorDashUserLettersV1;
         var vals = new string[]{"", "", "", "", "", "", "", "", "", "", ""};
         for(int i = 0; i < vals.Length; i++) {vals[i] = String.Format("=Users!{0}{1}", DeliveryExportFields.UserSheetDoorDashDataLettersV1[i], UsersCurrentRow);}
-        writeExcelRow(DoorDashSheet, DoorDashCurrentRow++, vals, rows);
+        writeExcelRow(DoorDashSheet, DoorDashCurrentRow++, vals, letters);
         // A "both boxes" booking gets the same row written twice, once for each box.
         if(du.getBoxType().ToLower().Trim().Contains("both boxes")) {
-            writeExcelRow(DoorDashSheet, DoorDashCurrentRow++, vals, rows);
+            writeExcelRow(DoorDashSheet, DoorDashCurrentRow++, vals, letters);
         }
     }
 
     void writeAmazonFlexUser(DeliveryUser du) {
-        var rows = DeliveryExportFields.AmazonFlexUserLetters;
+        var letters = DeliveryExportFields.AmazonFlexUserLetters;
         var vals = new string[]{"", "", "", "", "", "", "", "", "", "", ""};
         // Only the text before the first " - " is parsed, e.g. "6/14/2024 9:00am - 11:00am" gives
         // "6/14/2024 9:00am". DateTime.Parse throws if the time is empty or unparseable, and the
@@ -285,26 +285,24 @@ public partial class DeliveryExport
         bool both = false;
         if(du.getBoxType().ToLower().Trim().Contains("both boxes")) {both = true;}
         if(both || du.getBoxType().ToLower().Trim().Contains("shelf")) { 
-            int temp;
             // Labels count from 1 because data starts at row 3. The first row gives "-01" and the
             // hundredth gives "-100". The number comes from the row, so a "both boxes" booking
             // takes two numbers in a row.
-            temp = AmazonFlexCurrentRow - 2;
-            string abc = temp < 10 ? "0"+temp.ToString() : temp.ToString();
-            vals[0] = string.Format("{0}-{1}", sd.ToString("MMddyyyy"), abc);
+            int labelNumber = AmazonFlexCurrentRow - 2;
+            string labelNumberText = labelNumber < 10 ? "0"+labelNumber.ToString() : labelNumber.ToString();
+            vals[0] = string.Format("{0}-{1}", sd.ToString("MMddyyyy"), labelNumberText);
             vals[1] = string.Format("=CONCAT(\"{0} Box \", Users!C{1}, \" \", Users!D{1})", "Red", UsersCurrentRow);
             // The post-increment moves the row forward before the freezer block. The freezer block
             // then writes the next row with the next label number and reuses vals with slots 0 and
             // 1 overwritten.
-            writeExcelRow(AmazonFlexSheet, AmazonFlexCurrentRow++, vals, rows);
+            writeExcelRow(AmazonFlexSheet, AmazonFlexCurrentRow++, vals, letters);
         }
         if(both || du.getBoxType().ToLower().Trim().Contains("freezer")) { 
-            int temp;
-            temp = AmazonFlexCurrentRow - 2;
-            string abc = temp < 10 ? "0"+temp.ToString() : temp.ToString();
-            vals[0] = string.Format("{0}-{1}", sd.ToString("MMddyyyy"), abc);
+            int labelNumber = AmazonFlexCurrentRow - 2;
+            string labelNumberText = labelNumber < 10 ? "0"+labelNumber.ToString() : labelNumber.ToString();
+            vals[0] = string.Format("{0}-{1}", sd.ToString("MMddyyyy"), labelNumberText);
             vals[1] = string.Format("=CONCAT(\"{0} Box \", Users!C{1}, \" \", Users!D{1})", "Blue", UsersCurrentRow);
-            writeExcelRow(AmazonFlexSheet, AmazonFlexCurrentRow++, vals, rows);
+            writeExcelRow(AmazonFlexSheet, AmazonFlexCurrentRow++, vals, letters);
         }
     }
     void writeMatchedUsers(DeliveryUser du) {
@@ -316,11 +314,11 @@ public partial class DeliveryExport
         // The early return means SingleUserPhoneMatch is false here, so this is always "orange".
         string color = !du.SingleUserPhoneMatch ? "orange" : "";
         foreach(KbotUser ku in du.Users) {
-            var rows = DeliveryExportFields.UsersSheetLetters;
+            var letters = DeliveryExportFields.UsersSheetLetters;
             // These array positions follow UsersSheetLetters, the same as in writeUser. "#" marks
             // the count column on candidate rows.
             var rangeValues = new[] {ku.SDFuserid, "KBOT", ku.fname, ku.lname, ku.getStreetAddress(), ku.getAptUnitNumber(), ku.city, ku.state, ku.zip, ku.phone, ku.email, ku.DeliveryInstructions, "", ku.box, "#", "", ""};
-            writeExcelRow(UserSheet, UsersCurrentRow++, rangeValues, rows, color);
+            writeExcelRow(UserSheet, UsersCurrentRow++, rangeValues, letters, color);
         }
     }
     /// <summary>
