@@ -95,7 +95,7 @@ public partial class DeliveryExport
         ExcelApp.Visible = true;
         ExcelApp.SheetsInNewWorkbook = 1;
         // create an excel book
-        DeliveryWorkbook = (Excel.Workbook)ExcelApp.Workbooks.Add(System.Reflection.Missing.Value);
+        DeliveryWorkbook = ExcelApp.Workbooks.Add(System.Reflection.Missing.Value);
         // keep the default sheet until the others exist, then delete it
         Excel.Worksheet defaultSheet = (Excel.Worksheet)DeliveryWorkbook.Worksheets[1];
         AmazonFlexSheet = createAmazonFlexSheet();
@@ -116,7 +116,6 @@ public partial class DeliveryExport
             //users can be entered with just a first and last name
             //instead of checking for a perfect name, just get a list of names that contain both the first and last names
             //doubt this comes up, but this is better than missing orders
-            string deliveryTime = string.Format("{0} {1} - {2}", appt.date, appt.time, appt.endTime);
             List<KbotUser> nameAndPhoneMatches = kbotUsers.getNameAndPhoneMatchingUsers(appt);
             if(nameAndPhoneMatches.Count <= 0) {
                 noMatches++;

@@ -89,12 +89,10 @@ namespace EvdeVik
             File.WriteAllText(path, serialized);
         }
         /// <summary>
-        /// Reads the file twice; the first result is unused. Missing files throw from
-        /// File.ReadAllText.
+        /// Missing files throw from File.ReadAllText.
         /// </summary>
         public static KbotUsers openUsersData(string path)
         {
-            var obj = File.ReadAllText(path);
             KbotUsers ret = new KbotUsers();
             var data = File.ReadAllText(path);
             ret.Users = JsonSerializer.Deserialize<List<KbotUser>>(data);

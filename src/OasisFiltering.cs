@@ -18,7 +18,6 @@ namespace EvdeVik
 
             excel.SheetsInNewWorkbook = 1;
             Microsoft.Office.Interop.Excel.Workbook workBook = excel.Workbooks.Add(Type.Missing);
-            // Row 1 holds the headers, so data starts on row 2.
             int row = 2; //We'll always have the first row be the headers
             Microsoft.Office.Interop.Excel.Worksheet xlWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)workBook.Sheets.Add(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
@@ -51,7 +50,7 @@ namespace EvdeVik
                     // Parsed dates carry a time of day, so the difference can be fractional, e.g.
                     // a visit 3 days ago at noon gives 2.5.
                     var daysBetween = (DateTime.Now.Date - lastAppointment).TotalDays;
-                    fuser.DaysSinceLastAppointment = daysBetween.ToString() ?? "";
+                    fuser.DaysSinceLastAppointment = daysBetween.ToString();
                     if (daysBetween < 0)
                     {
                         if(daysBetween < -30d)

@@ -72,7 +72,6 @@ namespace EvdeVik
         }
         public static OasisUsers openUsersData(string path)
         {
-            var obj = File.ReadAllText(path);
             OasisUsers ret = new OasisUsers();
             var data = File.ReadAllText(path);
             ret.Users = JsonSerializer.Deserialize<List<OasisUser>>(data);
